@@ -1,0 +1,39 @@
+// Stand-in for the BepInEx plugin loader's API: the plugin attribute, the plugin base class and its logger.
+using System;
+using System.Reflection;
+using UnityEngine;
+
+namespace BepInEx {
+    [AttributeUsage(AttributeTargets.Class)]
+    public class BepInPlugin : Attribute {
+        public BepInPlugin(string GUID, string Name, string Version) {
+            this.Name = Name;
+        }
+
+        public string Name { get; }
+    }
+
+    public class BaseUnityPlugin : MonoBehaviour {
+        protected BaseUnityPlugin() {
+            Logger = new Logging.ManualLogSource(GetType().GetCustomAttribute<BepInPlugin>().Name);
+        }
+
+        protected Logging.ManualLogSource Logger { get; }
+    }
+}
+
+namespace BepInEx.Logging {
+    public class ManualLogSource {
+        private readonly string sourceName;
+
+        public ManualLogSource(string sourceName) {
+            this.sourceName = sourceName;
+        }
+
+        public void LogWarning(object data) => Log("Warning", data);
+
+        public void LogError(object data) => Log("Error", data);
+
+        private void Log(string level, object data) => Console.WriteLine($"[{level}:{sourceName}] {data}");
+    }
+}
