@@ -126,9 +126,7 @@ namespace Doom_Paladin
                     return;
                 }
 
-                // modelTransform is dereferenced before the check below. If it is null, the outer
-                // catch logs the exception instead of the specific warning.
-                var modelTransform = modelLocator.modelTransform.gameObject;
+                var modelTransform = modelLocator.modelTransform ? modelLocator.modelTransform.gameObject : null;
                 var modelSkinController = modelTransform ? modelTransform.GetComponent<ModelSkinController>() : null;
 
                 if(!modelSkinController) {

@@ -15,6 +15,11 @@ namespace Tests {
         }
 
         [Fact]
+        public void ModelLocatorWithoutModel() {
+            Assert.Contains("doesn't have \"ModelSkinController\" component", Game.Run(Game.Body(null)));
+        }
+
+        [Fact]
         public void ModelWithoutModelSkinController() {
             Assert.Contains("doesn't have \"ModelSkinController\" component", Game.Run(Game.Body(new GameObject("mdlRobPaladin"))));
         }
