@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 
 namespace RoR2 {
-    public enum BodyIndex { None = -1 }
+    public enum BodyIndex {}
 
     public static class BodyCatalog {
         private static GameObject[] bodyPrefabs = Array.Empty<GameObject>();

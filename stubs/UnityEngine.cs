@@ -90,7 +90,7 @@ namespace UnityEngine {
 }
 
 namespace UnityEngine.Rendering {
-    public enum ShadowCastingMode { Off, On }
+    public enum ShadowCastingMode { On }
 }
 
 namespace UnityEngine.AddressableAssets {
