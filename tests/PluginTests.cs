@@ -1,6 +1,5 @@
 using System.Linq;
 using RoR2;
-using UnityEngine;
 using Xunit;
 
 namespace Tests {
